@@ -1,32 +1,17 @@
 // Stand-in for MonoMod's generated On./IL. hook events of the game, written for the hooked
 // methods only: adding a handler hooks the method it names, removing it unhooks it.
-using System;
-using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using MonoMod.Cil;
 using MonoMod.RuntimeDetour;
 using UnityEngine;
 
 namespace On {
-    static class Endpoints {
-        static readonly List<Hook> hooks = [];
-
-        // Hooks the method named as the event on the type of the handler's self parameter.
-        internal static void Add(Delegate hook, [CallerMemberName] string name = null) {
-            var type = hook.GetType().GetMethod("Invoke").GetParameters()[1].ParameterType;
-            hooks.Add(new Hook(name == "ctor" ? type.GetConstructors()[0] : type.GetMethod(name), hook));
-        }
-
-        internal static void Remove(Delegate hook) => hooks.FindLast(h => h.To.Equals(hook))?.Dispose();
-    }
-
     public static class RainWorld {
         public delegate void orig_OnModsInit(global::RainWorld self);
         public delegate void hook_OnModsInit(orig_OnModsInit orig, global::RainWorld self);
         public delegate void orig_PostModsInit(global::RainWorld self);
         public delegate void hook_PostModsInit(orig_PostModsInit orig, global::RainWorld self);
-        public static event hook_OnModsInit OnModsInit { add => Endpoints.Add(value); remove => Endpoints.Remove(value); }
-        public static event hook_PostModsInit PostModsInit { add => Endpoints.Add(value); remove => Endpoints.Remove(value); }
+        public static event hook_OnModsInit OnModsInit { add => Hook.Add(value); remove => Hook.Remove(value); }
+        public static event hook_PostModsInit PostModsInit { add => Hook.Add(value); remove => Hook.Remove(value); }
     }
 
     public static class Player {
@@ -36,15 +21,15 @@ namespace On {
         public delegate bool hook_CanIPickThisUp(orig_CanIPickThisUp orig, global::Player self, global::PhysicalObject obj);
         public delegate float orig_DeathByBiteMultiplier(global::Player self);
         public delegate float hook_DeathByBiteMultiplier(orig_DeathByBiteMultiplier orig, global::Player self);
-        public static event hook_Update Update { add => Endpoints.Add(value); remove => Endpoints.Remove(value); }
-        public static event hook_CanIPickThisUp CanIPickThisUp { add => Endpoints.Add(value); remove => Endpoints.Remove(value); }
-        public static event hook_DeathByBiteMultiplier DeathByBiteMultiplier { add => Endpoints.Add(value); remove => Endpoints.Remove(value); }
+        public static event hook_Update Update { add => Hook.Add(value); remove => Hook.Remove(value); }
+        public static event hook_CanIPickThisUp CanIPickThisUp { add => Hook.Add(value); remove => Hook.Remove(value); }
+        public static event hook_DeathByBiteMultiplier DeathByBiteMultiplier { add => Hook.Add(value); remove => Hook.Remove(value); }
     }
 
     public static class WaterNut {
         public delegate void orig_Update(global::WaterNut self, bool eu);
         public delegate void hook_Update(orig_Update orig, global::WaterNut self, bool eu);
-        public static event hook_Update Update { add => Endpoints.Add(value); remove => Endpoints.Remove(value); }
+        public static event hook_Update Update { add => Hook.Add(value); remove => Hook.Remove(value); }
     }
 
     public static class PlayerGraphics {
@@ -56,15 +41,15 @@ namespace On {
         public delegate void hook_AddToContainer(orig_AddToContainer orig, global::PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner);
         public delegate void orig_MSCUpdate(global::PlayerGraphics self);
         public delegate void hook_MSCUpdate(orig_MSCUpdate orig, global::PlayerGraphics self);
-        public static event hook_ctor ctor { add => Endpoints.Add(value); remove => Endpoints.Remove(value); }
-        public static event hook_DrawSprites DrawSprites { add => Endpoints.Add(value); remove => Endpoints.Remove(value); }
-        public static event hook_AddToContainer AddToContainer { add => Endpoints.Add(value); remove => Endpoints.Remove(value); }
-        public static event hook_MSCUpdate MSCUpdate { add => Endpoints.Add(value); remove => Endpoints.Remove(value); }
+        public static event hook_ctor ctor { add => Hook.Add(value); remove => Hook.Remove(value); }
+        public static event hook_DrawSprites DrawSprites { add => Hook.Add(value); remove => Hook.Remove(value); }
+        public static event hook_AddToContainer AddToContainer { add => Hook.Add(value); remove => Hook.Remove(value); }
+        public static event hook_MSCUpdate MSCUpdate { add => Hook.Add(value); remove => Hook.Remove(value); }
 
         public static class AxolotlGills {
             public delegate void orig_SetGillColors(global::PlayerGraphics.AxolotlGills self, Color baseCol, Color effectCol);
             public delegate void hook_SetGillColors(orig_SetGillColors orig, global::PlayerGraphics.AxolotlGills self, Color baseCol, Color effectCol);
-            public static event hook_SetGillColors SetGillColors { add => Endpoints.Add(value); remove => Endpoints.Remove(value); }
+            public static event hook_SetGillColors SetGillColors { add => Hook.Add(value); remove => Hook.Remove(value); }
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using HarmonyLib;
 using Mono.Cecil.Cil;
 using SRE = System.Reflection.Emit;
@@ -14,8 +15,8 @@ namespace MonoMod.RuntimeDetour {
         internal static readonly Harmony Harmony = new("monomod.standin");
         static readonly Dictionary<MethodBase, List<Hook>> chains = [];
         [ThreadStatic] static bool passThrough;
-        internal readonly MethodBase From;
-        internal readonly Delegate To;
+        readonly MethodBase From;
+        readonly Delegate To;
 
         public Hook(MethodBase from, Delegate to) {
             From = from ?? throw new ArgumentNullException(nameof(from));
@@ -37,6 +38,14 @@ namespace MonoMod.RuntimeDetour {
 
         public void Free() => chains[From].Remove(this);
         public void Dispose() => Free();
+
+        // An On. event's handler hooks the method named as the event on the type of its self parameter.
+        internal static void Add(Delegate hook, [CallerMemberName] string name = null) {
+            var type = hook.GetType().GetMethod("Invoke").GetParameters()[1].ParameterType;
+            new Hook(name == "ctor" ? type.GetConstructors()[0] : type.GetMethod(name), hook);
+        }
+
+        internal static void Remove(Delegate hook) => chains.Values.SelectMany(c => c).LastOrDefault(h => h.To.Equals(hook))?.Free();
 
         static bool Prefix(MethodBase __originalMethod, object __instance, object[] __args, ref object __result) {
             if (passThrough) {
