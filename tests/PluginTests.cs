@@ -2,6 +2,7 @@ using System.Reflection;
 using DressMySlugcat;
 using HarmonyLib;
 using MarinerMod;
+using MarinerMod.ExternalHooks;
 using UnityEngine;
 using Xunit;
 
@@ -11,10 +12,12 @@ using Xunit;
 public class PluginTests {
     const string Mariner = Plugin.SLUGCAT_ID;
     static readonly ModManager.Mod ModFolder = new(Plugin.MOD_ID, Path.Combine(AppContext.BaseDirectory, "mod"));
+    static readonly int defaultsAfterEnable;
 
     static PluginTests() {
         ModManager.ActiveMods = [ModFolder, new("slime-cubed.slugbase")];
         new Plugin().OnEnable();
+        defaultsAfterEnable = SpriteDefinitions.SlugcatDefaults.Count;
     }
 
     static (PlayerGraphics, RoomCamera.SpriteLeaser, RoomCamera) Graphics(string slugcat, int number = 0) {
@@ -26,8 +29,9 @@ public class PluginTests {
 
     [Fact]
     public void EnablingHooksEveryMethodTheModChanges() {
-        // Six of the graphics' methods, the two inits, the water nut's update and four of the player's.
+        // Six graphics methods, two inits, the water nut's update and four player methods.
         Assert.Equal(13, Harmony.GetAllPatchedMethods().Count());
+        Assert.Equal(0, defaultsAfterEnable); // DressMySlugcat was not active
     }
 
     [Fact]
@@ -132,5 +136,20 @@ public class PluginTests {
         Assert.Equal([2, 3], nuts.Select(n => n.swellCounter));
         for (var i = 0; i < 2; i++) foreach (var nut in nuts) nut.Update(false);
         Assert.Equal([true, false], nuts.Select(n => n.swollen));
+    }
+
+    [Fact]
+    public void UnsubscribingGivesThePlayersJobsBackToTheGame() {
+        var stuck = new Spear { stuckInWall = true };
+        (float, bool, bool, float) Jobs() {
+            var player = new Player(Mariner) { Submersion = 0.8f, airInLungs = 0.5f };
+            player.Update(false);
+            return (player.airInLungs, player.CanIPickThisUp(stuck), player.isRivulet, player.DeathByBiteMultiplier());
+        }
+        PlayerHooks.UnsubscribeFromHooks();
+        var unhooked = Jobs();
+        PlayerHooks.SubscribeToHooks();
+        Assert.Equal((0.45f, false, false, 1f), unhooked);
+        Assert.Equal((0.95f, true, true, 1.3f), Jobs());
     }
 }

@@ -31,13 +31,10 @@ namespace MarinerMod {
             // Runs every frame for every water nut; the Mariner check lives inside the handler.
             On.WaterNut.Update += WaterNutOnUpdate;
             ExternalHooks.PlayerHooks.SubscribeToHooks();
-            // The customization add-on is a soft dependency, yet this call runs unconditionally
-            // and the guarded call below repeats it.
-            SetupDMSSprites();
             if(ModManager.ActiveMods.Any(mod => mod.id == "dressmyslugcat")) {
                 SetupDMSSprites();
             }
-            // A third call may come from here, guarded by IsPostInit so it happens only once.
+            // A second call may come from here, guarded by IsPostInit so it happens only once.
             On.RainWorld.PostModsInit += RainWorld_PostModsInit;
         }
         // Load any resources, such as sprites or sounds

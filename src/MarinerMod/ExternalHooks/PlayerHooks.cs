@@ -21,12 +21,10 @@ namespace MarinerMod.ExternalHooks {
             PlayerRivuletHook.Apply();
         }
 
-        /// <summary>
-        /// The bite multiplier hook is not removed here.
-        /// </summary>
         public static void UnsubscribeFromHooks() {
             On.Player.Update -= Player_Update;
             On.Player.CanIPickThisUp -= Player_CanIPickThisUp;
+            On.Player.DeathByBiteMultiplier -= Player_DeathByBiteMultiplier;
             PlayerRivuletHook?.Free();
             PlayerRivuletHook?.Dispose();
         }
