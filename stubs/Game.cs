@@ -121,7 +121,8 @@ public class PlayerGraphics {
     }
 
     public void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner) {
-        for (var i = 0; i < 12; i++) (newContatiner ?? rCam.ReturnFContainer("Midground")).AddChild(sLeaser.sprites[i]);
+        newContatiner ??= rCam.ReturnFContainer("Midground");
+        for (var i = 0; i < 12; i++) newContatiner.AddChild(sLeaser.sprites[i]);
     }
 
     public void DrawSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos) {
