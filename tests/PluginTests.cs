@@ -130,12 +130,11 @@ public class PluginTests {
     }
 
     [Fact]
-    public void AWaterNutHeldByAMarinerCountsDownAndSwells() {
-        WaterNut[] nuts = [new() { grabbedBy = [new(new Player(Mariner))] }, new() { grabbedBy = [new(new Player("White"))] }];
+    public void AWaterNutHeldByAMarinerDoesNotSwell() {
+        WaterNut[] nuts = [new() { swellCounter = 1, grabbedBy = [new(new Player(Mariner))] }, new() { swellCounter = 0, grabbedBy = [new(new Player("White"))] }];
         foreach (var nut in nuts) nut.Update(false);
-        Assert.Equal([2, 3], nuts.Select(n => n.swellCounter));
-        for (var i = 0; i < 2; i++) foreach (var nut in nuts) nut.Update(false);
-        Assert.Equal([true, false], nuts.Select(n => n.swollen));
+        Assert.Equal([2, 1], nuts.Select(n => n.swellCounter));
+        Assert.Equal([false, true], nuts.Select(n => n.swollen));
     }
 
     [Fact]

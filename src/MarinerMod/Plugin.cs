@@ -187,7 +187,7 @@ namespace MarinerMod {
             {
                 if (self.grabbedBy[i].grabber is Player player && (player as Player).SlugCatClass.value == SLUGCAT_ID && self.swellCounter > 0)
                 {
-                    self.swellCounter--;
+                    self.swellCounter++;
                     break;
                 }
             }
