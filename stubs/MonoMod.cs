@@ -14,6 +14,7 @@ namespace MonoMod.RuntimeDetour {
     public class Hook : IDisposable {
         internal static readonly Harmony Harmony = new("monomod.standin");
         static readonly Dictionary<MethodBase, List<Hook>> chains = [];
+        static readonly Dictionary<Type, Func<Func<object[], object>, Delegate>> origs = [];
         [ThreadStatic] static bool passThrough;
         readonly MethodBase From;
         readonly Delegate To;
@@ -62,7 +63,7 @@ namespace MonoMod.RuntimeDetour {
             return Prefix(__originalMethod, __instance, __args, ref result);
         }
 
-        // Runs hook i with an orig that calls hook i - 1, the oldest calling the original body.
+        // Runs hook i with an orig (compiled once per type) that calls hook i - 1, the oldest calling the original body.
         static object Call(MethodBase method, Hook[] hooks, int i, object[] args) {
             const BindingFlags flags = BindingFlags.DoNotWrapExceptions;
             if (i < 0) {
@@ -70,14 +71,16 @@ namespace MonoMod.RuntimeDetour {
                 return method.Invoke(args[0], flags, null, args[1..], null);
             }
             var to = hooks[i].To;
-            var invoke = to.Method.GetParameters()[0].ParameterType.GetMethod("Invoke");
-            var ps = invoke.GetParameters().Select(p => Expression.Parameter(p.ParameterType)).ToArray();
-            Func<object[], object> next = a => Call(method, hooks, i - 1, a);
-            Expression body = Expression.Invoke(Expression.Constant(next),
-                Expression.NewArrayInit(typeof(object), ps.Select(p => Expression.Convert(p, typeof(object)))));
-            if (invoke.ReturnType != typeof(void)) body = Expression.Convert(body, invoke.ReturnType);
-            var orig = Expression.Lambda(invoke.DeclaringType, body, ps).Compile();
-            return to.Method.Invoke(to.Target, flags, null, [orig, .. args], null);
+            var type = to.Method.GetParameters()[0].ParameterType;
+            if (!origs.TryGetValue(type, out var orig)) {
+                var invoke = type.GetMethod("Invoke");
+                var next = Expression.Parameter(typeof(Func<object[], object>));
+                var ps = invoke.GetParameters().Select(p => Expression.Parameter(p.ParameterType)).ToArray();
+                Expression body = Expression.Invoke(next, Expression.NewArrayInit(typeof(object), ps.Select(p => Expression.Convert(p, typeof(object)))));
+                if (invoke.ReturnType != typeof(void)) body = Expression.Convert(body, invoke.ReturnType);
+                origs[type] = orig = Expression.Lambda<Func<Func<object[], object>, Delegate>>(Expression.Lambda(type, body, ps), next).Compile();
+            }
+            return to.Method.Invoke(to.Target, flags, null, [orig(a => Call(method, hooks, i - 1, a)), .. args], null);
         }
     }
 }
