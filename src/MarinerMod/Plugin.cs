@@ -185,7 +185,7 @@ namespace MarinerMod {
             // in hand; only the first Mariner grabber counts.
             for (var i = 0; i < self.grabbedBy.Count; i++)
             {
-                if (self.grabbedBy[i].grabber is Player player && (player as Player).SlugCatClass.value == SLUGCAT_ID && self.swellCounter > 0)
+                if (self.grabbedBy[i].grabber is Player player && player.SlugCatClass.value == SLUGCAT_ID && self.swellCounter > 0)
                 {
                     self.swellCounter++;
                     break;
