@@ -163,7 +163,6 @@ namespace MarinerMod {
         }
 
         public void SetupDMSSprites() {
-            string sheet_id = MOD_ID;
             // One default outfit for each of the four player slots, each replacing only the face
             // sprite from this mod's sheet.
             for (int i = 0; i < 4; i++) {
@@ -172,7 +171,7 @@ namespace MarinerMod {
                     PlayerNumber = i,
                     CustomSprites = [new CustomSprite {
                             Sprite = "FACE",
-                            SpriteSheetID = sheet_id
+                            SpriteSheetID = MOD_ID
                     }]
                 });
             }
