@@ -120,9 +120,9 @@ public class PlayerGraphics {
         AddToContainer(sLeaser, rCam, null);
     }
 
-    public void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner) {
-        newContatiner ??= rCam.ReturnFContainer("Midground");
-        for (var i = 0; i < 12; i++) newContatiner.AddChild(sLeaser.sprites[i]);
+    public void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContainer) {
+        newContainer ??= rCam.ReturnFContainer("Midground");
+        for (var i = 0; i < 12; i++) newContainer.AddChild(sLeaser.sprites[i]);
     }
 
     public void DrawSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos) {
@@ -145,8 +145,8 @@ public class PlayerGraphics {
             for (var i = 0; i < numberOfSprites; i++) sLeaser.sprites[startSprite + i] = new("Gill" + i);
         }
 
-        public void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner) {
-            for (var i = 0; i < numberOfSprites; i++) newContatiner.AddChild(sLeaser.sprites[startSprite + i]);
+        public void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContainer) {
+            for (var i = 0; i < numberOfSprites; i++) newContainer.AddChild(sLeaser.sprites[startSprite + i]);
         }
 
         public void DrawSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos) {

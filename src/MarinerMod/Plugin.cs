@@ -138,8 +138,8 @@ namespace MarinerMod {
 
         }
 
-        private static void PlayerGraphics_AddToContainer(On.PlayerGraphics.orig_AddToContainer orig, PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner) {
-            orig(self, sLeaser, rCam, newContatiner);
+        private static void PlayerGraphics_AddToContainer(On.PlayerGraphics.orig_AddToContainer orig, PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContainer) {
+            orig(self, sLeaser, rCam, newContainer);
             if (self.player.SlugCatClass.value == SLUGCAT_ID) {
                 // Gills always go on the Midground layer, whatever container the body was moved
                 // to.
